@@ -77,6 +77,13 @@ namespace Ymodem
             // Elapsed fires on a thread-pool thread. FlushLogBuffer takes fileLock itself.
             logTimer.Elapsed += (sender, e) => FlushLogBuffer(); // 定时刷新缓冲区到全局文件
             logTimer.Start();
+            // 窗口关闭时释放串口和定时器（Loaded 可能多次触发，只注册一次）
+            this.Loaded += (sender, e) =>
+            {
+                Window window = Window.GetWindow(this);
+                window.Closing -= MainWindow_Closing;
+                window.Closing += MainWindow_Closing;
+            };
             //串口断开检测
             Thread t = new Thread(() =>
             {
@@ -225,9 +232,14 @@ namespace Ymodem
                 // 清空 StringBuilder
                 hexBuilder.Clear();
                 asciiBuilder.Clear();
+                lock (queueLock)
+                {
+                    hexQueue.Clear();
+                    asciiQueue.Clear();
+                }
                 if (serialPort1.IsOpen)
                 {  
-                    // Bytes already read into the builders are cleared separately above. This only
+                    // Bytes already read into the queues are cleared separately above. This only
                     // drops bytes still waiting in the driver.
                     serialPort1.DiscardInBuffer();//清除串口接受缓存
                 }
@@ -294,9 +306,9 @@ namespace Ymodem
                     // The stream is opened here only to read its length and is closed in finally.
                     // The upload later reopens the file by path.
                     this.fileStream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-                    // One sector is added to the whole-KB count, so a 2500-byte file gives 3 and a
-                    // 2048-byte file also gives 3. Progress is packetNumber / sectors × 100.
-                    this.sectors = ((int)this.fileStream.Length / 1024) + 1 ;
+                    // The whole-KB count is rounded up, so a 2500-byte file gives 3 and a
+                    // 2048-byte file gives 2. Progress is packetNumber / sectors × 100.
+                    this.sectors = ((int)this.fileStream.Length + 1023) / 1024 ;
                     this.ShowLog("文件总字节数：" + this.fileStream.Length.ToString() + "\r\n文件名：" + System.IO.Path.GetFileNameWithoutExtension(path) + System.IO.Path.GetExtension(path) + "\r\n扇区数：" + sectors.ToString());
                 }
             }
@@ -370,7 +382,14 @@ namespace Ymodem
                         // later string Write as well.
                         serialPort1.Encoding = Encoding.GetEncoding("GB2312");//设置文本编码格式为GB2312
                         string sendData = this.textBox_Send.Text;
-                        serialPort1.Write(sendData);
+                        if (checkBox_Hex.IsChecked != true)
+                        {
+                            serialPort1.Write(sendData);
+                        }
+                        else if (!SendData(HexStrTobyte(sendData)))
+                        {
+                            return;
+                        }
 
                         ShowLog("发送成功:" + sendData);
                         this.textBox_Send.Text = null;
@@ -400,13 +419,11 @@ namespace Ymodem
         {
             // Both hex checkboxes share these handlers and a single isHexDisplay flag.
             isHexDisplay = true;
-            string hexString = hexBuilder.ToString();
-            string asciiString = asciiBuilder.ToString();
-            // This shows the contents of hexBuilder/asciiBuilder, which only UpdateMsgDisplay2
-            // appends to.
-            string resultString = isHexDisplay ? hexString : asciiString;
-
-            ShowMsg(resultString);
+            // This shows the hexQueue/asciiQueue contents that UpdateMsgDisplay fills.
+            lock (queueLock)
+            {
+                ShowMsg(string.Join("", hexQueue));
+            }
         }
         /// <summary>
         /// 事件功能：取消16进制显示
@@ -416,11 +433,10 @@ namespace Ymodem
  
             //回复原本显示
             isHexDisplay = false;
-            string hexString = hexBuilder.ToString();
-            string asciiString = asciiBuilder.ToString();
-            string resultString = isHexDisplay ? hexString : asciiString;
-
-            ShowMsg(resultString);
+            lock (queueLock)
+            {
+                ShowMsg(string.Join("", asciiQueue));
+            }
         }
         /// <summary>
         /// 事件功能：定时发送 01 03 00 00 00 24 45 C0  方法
@@ -547,6 +563,7 @@ namespace Ymodem
                     // This is reached only when Open succeeded. A failed open returns earlier with
                     // the caption still "打开串口".
                     this.button_Port.Content = "关闭串口";
+                    stopwatch.Restart();
                 }
             }
             else
@@ -898,6 +915,7 @@ namespace Ymodem
                 // 读取接收缓冲区中的数据
                 byte[] receivedData = new byte[buffer_count];
                 serialPort1.Read(receivedData, 0, receivedData.Length);
+                UpdateMsgDisplay(receivedData);
                 // Only a read of exactly 53 bytes is treated as a frame. A read that is split or
                 // that holds two frames is dropped whole, so the counted rate includes only clean
                 // single frames.
@@ -930,6 +948,7 @@ namespace Ymodem
                 // 更新UI控件
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
+                    pressureDataList.Add(pressureValues);
                     UpdatePressureGraph(pressureValues);
 
                     UpdateFrequencyDisplay(updateFrequency);

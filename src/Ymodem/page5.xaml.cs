@@ -246,6 +246,14 @@ namespace Ymodem
         }
         private void button_CleanSend_Click(object sender, RoutedEventArgs e)
         {
+            path = null;
+            textBox_Send.Text = null;
+            if (serialPort1.IsOpen)
+            {
+                serialPort1.DiscardOutBuffer();
+            }
+            ShowLog("发送区已清空");
+            button_Send.Content = "发送(S)";
         }
 
         public void timeCycle(object sender, EventArgs e)
@@ -290,8 +298,8 @@ namespace Ymodem
                     // The stream is opened only to read the length and is closed in finally; the
                     // upload reopens the file by path.
                     fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
-                    // Example: a 2500-byte file gives 2500 / 1024 + 1 = 3 sectors.
-                    sectors = ((int)fileStream.Length / fileLength) + 1;
+                    // Rounded up: a 2500-byte file gives 3 sectors, a 2048-byte file 2.
+                    sectors = ((int)fileStream.Length + fileLength - 1) / fileLength;
                     ShowLog("文件总字节数：" + fileStream.Length.ToString() + "\r\n文件名：" + Path.GetFileNameWithoutExtension(path) + Path.GetExtension(path) + "\r\n扇区数：" + sectors);
                 }
             }
@@ -610,7 +618,7 @@ namespace Ymodem
             {
                 // Reached when any read above runs past the 10 second timeout.
                 ShowLog("串口响应超时");
-                throw new Exception("串口响应超时");
+                return false;
             }
             catch (Exception ex)
             {
