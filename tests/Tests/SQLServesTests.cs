@@ -16,7 +16,12 @@ namespace Tests
         {
             SQLServes.MyExecuteNonQuery("DROP TABLE IF EXISTS " + table);
             SQLServes.MyExecuteNonQuery("CREATE TABLE " + table + " (id INT PRIMARY KEY, name VARCHAR(50) NOT NULL)");
-            SQLServes.MyExecuteNonQuery("INSERT INTO " + table + " (id, name) VALUES (1, 'a'), (2, 'b'), (3, 'c')");
+            string[] names = { "a", "b", "c" };
+            for (int i = 0; i < names.Length; i++)
+            {
+                SQLServes.MyExecuteNonQuery("INSERT INTO " + table + " (id, name) VALUES (@id, @name)",
+                    new MySqlParameter("@id", i + 1), new MySqlParameter("@name", names[i]));
+            }
         }
 
         [Fact]
