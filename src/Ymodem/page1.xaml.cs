@@ -312,8 +312,13 @@ namespace Ymodem
                     this.ShowLog("文件总字节数：" + this.fileStream.Length.ToString() + "\r\n文件名：" + System.IO.Path.GetFileNameWithoutExtension(path) + System.IO.Path.GetExtension(path) + "\r\n扇区数：" + sectors.ToString());
                 }
             }
-            catch (Exception ) 
+            catch (Exception ex) 
             {  
+                // 文件打开失败时退回文本发送
+                this.path = null;
+                this.textBox_Send.Text = null;
+                this.button_Send.Content = "发送(S)";
+                MessageBox.Show("文件打开失败：" + ex.Message);
             } 
             finally
             { 
@@ -629,26 +634,28 @@ namespace Ymodem
             int invertedPacketNumber = 0xFF;
             byte[] data = new byte[1024];
             byte[] CRC = new byte[2];
-            System.IO.FileStream fileStream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);  
+            System.IO.FileStream fileStream = null;
             ShowLog("开始烧录");
             DateTime currentTime1 = DateTime.Now;
             byte[] dt = { 0x31 };//"1"
             try
-            {
-                // A single byte is written first, and then the code waits for the receiver to send
-                // 'C'. If the write fails the upload stops and the file stream is left to the
-                // finalizer.
-                serialPort1.Write(dt, 0, 1);
-            }
-            catch 
             {  
-                MessageBox.Show("请检查串口连接");
-                return false;
-            }
-            Thread.Sleep(100);
-            
-            try
-            {  
+                fileStream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+                // The receive handler would read the receiver's 'C' and ACK bytes, so it is
+                // removed for the upload and added back in finally.
+                serialPort1.DataReceived -= Com_DataReceived;
+                try
+                {
+                    // A single byte is written first, and then the code waits for the receiver to
+                    // send 'C'. If the write fails the upload stops through finally.
+                    serialPort1.Write(dt, 0, 1);
+                }
+                catch 
+                {  
+                    MessageBox.Show("请检查串口连接");
+                    return false;
+                }
+                Thread.Sleep(100);
                 
                 ShowLog("等待串口响应...");
                 serialPort1.ReadTimeout = 10000;
@@ -733,10 +740,15 @@ namespace Ymodem
                         return false;
                     }
                 } while (numBytesRead == 1024);
-                  // EOT (0x04) is written once, and the closing packet follows without reading a
-                  // reply in between.
+                  // A receiver that answers EOT with NAK gets a second EOT, and its ACK and 'C' are
+                  // read before the closing packet; an ACK goes straight on to the closing packet.
                   send: //跳出该循环时发送EOT传输结束信号
                        serialPort1.Write(new byte[] { 0x04 }, 0, 1);
+                if (serialPort1.ReadByte() == 0x15)
+                {
+                    serialPort1.Write(new byte[] { 0x04 }, 0, 1);
+                    serialPort1.ReadTo("C");
+                }
 
                 //文件结束包
                 packetNumber = 0;
@@ -774,6 +786,8 @@ namespace Ymodem
                 // from a separate thread that marshals back through the Dispatcher.
                 if (fileStream != null)
                     fileStream.Close();
+                serialPort1.DataReceived -= Com_DataReceived;
+                serialPort1.DataReceived += Com_DataReceived;
                 new Thread(() =>
                 {
                     button_Send.Dispatcher.Invoke(() =>
@@ -1002,13 +1016,16 @@ namespace Ymodem
             // 更新UI控件
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
-                if (isHexDisplay)
+                lock (queueLock)
                 {
-                    ShowMsg(string.Join("", hexQueue));
-                }
-                else
-                {
-                    ShowMsg(string.Join("", asciiQueue));
+                    if (isHexDisplay)
+                    {
+                        ShowMsg(string.Join("", hexQueue));
+                    }
+                    else
+                    {
+                        ShowMsg(string.Join("", asciiQueue));
+                    }
                 }
             }));
 
@@ -1055,25 +1072,28 @@ namespace Ymodem
                 if (hexBuffer.Length == 0 && asciiBuffer.Length == 0)
                     return;
 
-                // The lock covers only the emptiness check and the scheduling of the write. The
-                // append itself runs on a pool thread after the lock is released.
+                // The append runs on a pool thread, which takes the lock again, so data appended
+                // meanwhile is neither cleared unwritten nor read while it is being appended.
                 Task.Run(() =>
                 {
-                    try
+                    lock (fileLock)
                     {
-                        System.IO.File.AppendAllText(hexLogPath, hexBuffer.ToString());
-                        System.IO.File.AppendAllText(asciiLogPath, asciiBuffer.ToString());
-                        // The buffers are cleared only after both appends succeed. On an exception
-                        // their content stays and is written on the next flush.
-                        hexBuffer.Clear();
-                        asciiBuffer.Clear();
-                    }
-                    catch (Exception ex)
-                    {
-                        this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                        try
                         {
-                            MessageBox.Show($"日志写入错误: {ex.Message}");
-                        }));
+                            System.IO.File.AppendAllText(hexLogPath, hexBuffer.ToString());
+                            System.IO.File.AppendAllText(asciiLogPath, asciiBuffer.ToString());
+                            // The buffers are cleared only after both appends succeed. On an
+                            // exception their content stays and is written on the next flush.
+                            hexBuffer.Clear();
+                            asciiBuffer.Clear();
+                        }
+                        catch (Exception ex)
+                        {
+                            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                            {
+                                MessageBox.Show($"日志写入错误: {ex.Message}");
+                            }));
+                        }
                     }
                 });
             }

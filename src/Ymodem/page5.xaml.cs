@@ -198,6 +198,11 @@ namespace Ymodem
         }
         void UpdateQueueValue()
         {
+            // A closed port has nothing to read; the chart keeps the readings it has.
+            if (!serialPort1.IsOpen)
+            {
+                return;
+            }
             // Takes everything currently buffered, then discards whatever arrived after the read,
             // so each tick starts fresh.
             byte[] btarr = new byte[serialPort1.BytesToRead];
@@ -303,9 +308,13 @@ namespace Ymodem
                     ShowLog("文件总字节数：" + fileStream.Length.ToString() + "\r\n文件名：" + Path.GetFileNameWithoutExtension(path) + Path.GetExtension(path) + "\r\n扇区数：" + sectors);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any failure while choosing or opening the file is ignored without a message.
+                // A file that cannot be opened is reported, and sending falls back to text.
+                path = null;
+                textBox_Send.Text = null;
+                button_Send.Content = "发送(S)";
+                MessageBox.Show("文件打开失败：" + ex.Message);
                 return;
 
             }
@@ -496,22 +505,23 @@ namespace Ymodem
             byte[] data = new byte[1024];
             byte[] crc = new byte[2];
             packetNumber = 0;
-            FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
+            FileStream fs = null;
             ShowLog("开始烧录");
             DateTime dt1 = DateTime.Now;//开始传输时间
             byte[] status = new byte[1] { 0x31 };//1代表触发下位机传输   
             try
             {
-                serialPort1.Write(status, 0, 1);
-            }
-            catch
-            {
-                MessageBox.Show("请检查串口连接");
-                return false;
-            }
-            Thread.Sleep(100);
-            try
-            {
+                fs = new FileStream(path, FileMode.Open, FileAccess.Read);
+                try
+                {
+                    serialPort1.Write(status, 0, 1);
+                }
+                catch
+                {
+                    MessageBox.Show("请检查串口连接");
+                    return false;
+                }
+                Thread.Sleep(100);
                 ShowLog("等待串口响应...");
                 // Every later ReadTo and ReadByte waits up to 10 seconds; a timeout surfaces as
                 // TimeoutException.
@@ -594,8 +604,14 @@ namespace Ymodem
 
 
                 } while (index == 1024);
-                // EOT (4) marks the end of data.
+                // EOT (4) marks the end of data. A receiver that answers it with NAK (21) gets a
+                // second EOT, and its ACK and 'C' are read before the closing block.
                 serialPort1.Write(new byte[1] { 4 }, 0, 1);
+                if (serialPort1.ReadByte() == 21)
+                {
+                    serialPort1.Write(new byte[1] { 4 }, 0, 1);
+                    serialPort1.ReadTo("C");
+                }
 
                 packetNumber = 0;
                 packetData = 255;
@@ -627,8 +643,8 @@ namespace Ymodem
             }
             finally
             {
-                // Runs on every exit from the try above, including its early false returns, so the
-                // file is closed and the send button restored.
+                // Runs on every exit from the try above, including its early false returns and a
+                // failed trigger write, so the file is closed and the send button restored.
                 if (fs != null)
                 {
                     fs.Close();
