@@ -1206,7 +1206,7 @@ namespace Ymodem
         /// <param name="frequency"></param>
         private void UpdateFrequencyDisplay(double frequency)
         {
-            label_Areq.Content = $"更新频率: {frequency:F2} 次/秒";
+            label_Freq.Content = $"更新频率: {frequency:F2} 次/秒";
         }
         /// <summary>
         /// 发送读取压力数据指令 01 03 00 00 00 18 45 C0
