@@ -40,7 +40,7 @@ namespace Ymodem
         /// <summary>
         /// Block size in bytes, used both for the sector count and for each data packet.
         /// </summary>
-        const int fileLength = 1024;
+        const int blockSize = 1024;
         private int packetNumber = 0;
         private string path;
         private int sectors;//扇区数量
@@ -304,7 +304,7 @@ namespace Ymodem
                     // upload reopens the file by path.
                     fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
                     // Rounded up: a 2500-byte file gives 3 sectors, a 2048-byte file 2.
-                    sectors = ((int)fileStream.Length + fileLength - 1) / fileLength;
+                    sectors = ((int)fileStream.Length + blockSize - 1) / blockSize;
                     ShowLog("文件总字节数：" + fileStream.Length.ToString() + "\r\n文件名：" + Path.GetFileNameWithoutExtension(path) + Path.GetExtension(path) + "\r\n扇区数：" + sectors);
                 }
             }
@@ -501,8 +501,8 @@ namespace Ymodem
         public bool YmodemUploadFile()
         {
 
-            int packetData = 255;
-            byte[] data = new byte[1024];
+            int invertedPacketNumber = 255;
+            byte[] data = new byte[blockSize];
             byte[] crc = new byte[2];
             packetNumber = 0;
             FileStream fs = null;
@@ -539,7 +539,7 @@ namespace Ymodem
                 }
                 ShowLog("正在发送带有文件名和文件大小的初始包 ...");
                 //发送文件头
-                sendYmodemInitialPacket(2, packetNumber, packetData, data, 1024, path, fs, crc, 2);
+                sendYmodemInitialPacket(2, packetNumber, invertedPacketNumber, data, blockSize, path, fs, crc, 2);
                 Thread.Sleep(500);
                 // The header must be answered by ACK (6) and then 'C' (67) before data blocks
                 // start.
@@ -555,19 +555,19 @@ namespace Ymodem
                 }
                 ShowLog("准备发送数据包...");
 
-                int index;
+                int numBytesRead;
                 do
                 {
-                    index = fs.Read(data, 0, 1024);
+                    numBytesRead = fs.Read(data, 0, blockSize);
                     // A file whose length is a multiple of 1024 ends here, after one extra empty
                     // read.
-                    if (index == 0)
+                    if (numBytesRead == 0)
                     {
                         break;
                     }
-                    if (index < 1024)       //由于不足1024B  所以将后面的数据内容置0
+                    if (numBytesRead < blockSize)       //由于不足1024B  所以将后面的数据内容置0
                     {
-                        for (int i = index; i < 1024; i++)
+                        for (int i = numBytesRead; i < blockSize; i++)
                         {
                             data[i] = 0x00;
                         }
@@ -588,12 +588,12 @@ namespace Ymodem
 
                     // Ones' complement of the block number byte: block 3 gives 252, and block 256
                     // gives 255 while its number is sent as 0.
-                    packetData = 255 - (packetNumber % 256);
+                    invertedPacketNumber = 255 - (packetNumber % 256);
                     //进行crc16位校验,结果是两位
                     Crc16Ccitt crc16Ccitt = new Crc16Ccitt(InitialCrcValue.Zeros);
                     // The CRC covers only the 1024 data bytes, padding included.
                     crc = crc16Ccitt.ComputeChecksumBytes(data);
-                    sendYmodemPacket(2, packetNumber, packetData, data, 1024, crc, 2);
+                    sendYmodemPacket(2, packetNumber, invertedPacketNumber, data, blockSize, crc, 2);
                     ShowLog("扇区" + packetNumber.ToString() + "传输成功");
                     // Each block must be ACKed before the next one is read from the file.
                     if (serialPort1.ReadByte() != 6)
@@ -603,7 +603,7 @@ namespace Ymodem
                     }
 
 
-                } while (index == 1024);
+                } while (numBytesRead == blockSize);
                 // EOT (4) marks the end of data. A receiver that answers it with NAK (21) gets a
                 // second EOT, and its ACK and 'C' are read before the closing block.
                 serialPort1.Write(new byte[1] { 4 }, 0, 1);
@@ -614,14 +614,14 @@ namespace Ymodem
                 }
 
                 packetNumber = 0;
-                packetData = 255;
+                invertedPacketNumber = 255;
                 // The closing block is number 0 with complement 255 and all-zero data.
-                data = new byte[1024];
+                data = new byte[blockSize];
                 crc = new byte[2];
                 DateTime.Now.ToString("HH:mm:ss");
 
                 ShowLog("正在发送尾包...");
-                sendYmodemClosingPacket(2, packetNumber, packetData, data, 1024, crc, 2);
+                sendYmodemClosingPacket(2, packetNumber, invertedPacketNumber, data, blockSize, crc, 2);
                 if (serialPort1.ReadByte() != 6)
                 {
                     Console.WriteLine("传输失败");
