@@ -720,7 +720,7 @@ namespace Ymodem
                     {
                         progressBar.Dispatcher.Invoke(() =>
                         {
-                            progressBar.Value = (float)packetNumber / (float)sectors * 100; 
+                            progressBar.Value = (float)packetNumber / sectors * 100; 
                         });
                     })
                     { IsBackground = true }.Start();
@@ -755,7 +755,6 @@ namespace Ymodem
                 invertedPacketNumber = 0xFF;
                 data = new byte[1024];
                 CRC = new byte[2];
-                string str = DateTime.Now.ToString("HH:mm:ss");
 
                 ShowLog("正在发送尾包...");
                 sendYmodemClosingPacket(0x02, packetNumber, invertedPacketNumber, data, 1024, CRC, 2);
@@ -832,9 +831,9 @@ namespace Ymodem
             int i = 0;
             // Each UTF-16 char is cast to a byte, so only its low byte is sent. Non-ASCII file
             // names therefore arrive altered.
-            while (i < fileName.Length && fileName.ToCharArray()[i] != 0x00)
+            while (i < fileName.Length && fileName[i] != 0x00)
             {
-                data[i] = (byte)fileName.ToCharArray()[i];
+                data[i] = (byte)fileName[i];
                 i++;
             }
             //  在文件名后面添加 0x00 字节
@@ -842,9 +841,9 @@ namespace Ymodem
 
             //  将文件大小转换为字节数组，并赋值到 data 数组的后 n 个元素
             int j = 0;
-            while (j < fileSize.Length && fileSize.ToCharArray()[j] != 0x00)
+            while (j < fileSize.Length && fileSize[j] != 0x00)
             {
-                data[i + 1 + j] = (byte)fileSize.ToCharArray()[j];
+                data[i + 1 + j] = (byte)fileSize[j];
                 j++;
             }
 
@@ -1032,8 +1031,8 @@ namespace Ymodem
             lock (fileLock)
             {
                 // 将全局日志内容追加到缓冲区
-                hexBuffer.Append(hexMessage.ToString());
-                asciiBuffer.Append(asciiMessage.ToString());
+                hexBuffer.Append(hexMessage);
+                asciiBuffer.Append(asciiMessage);
 
                 // 检查缓冲区是否达到阈值
                 if (hexBuffer.Length > bufferThreshold || asciiBuffer.Length > bufferThreshold)
@@ -1215,12 +1214,9 @@ namespace Ymodem
         /// <param name="e"></param>
         private void button_Fetch_Click(object sender, RoutedEventArgs e)
         { 
-            // This holds the same eight bytes as autoSendData.
-            byte[] arr1 = new byte[] { 0x01, 0x03, 0x00, 0x00, 0x00, 24, 0x45, 0xC0 };
-
                    if (serialPort1.IsOpen)
                    {
-                       serialPort1.Write(arr1, 0, arr1.Length);
+                       serialPort1.Write(autoSendData, 0, autoSendData.Length);
                        ShowLog("数据已发送！");
                    }
                    else

@@ -581,7 +581,7 @@ namespace Ymodem
                         this.progressBar.Dispatcher.Invoke(
                  new Action(delegate
                  {
-                     this.progressBar.Value = (float)packetNumber / (float)sectors * 100;
+                     this.progressBar.Value = (float)packetNumber / sectors * 100;
                  }));
                     }) { IsBackground = true }.Start();
                     Console.WriteLine(packetNumber);
@@ -618,7 +618,6 @@ namespace Ymodem
                 // The closing block is number 0 with complement 255 and all-zero data.
                 data = new byte[blockSize];
                 crc = new byte[2];
-                DateTime.Now.ToString("HH:mm:ss");
 
                 ShowLog("正在发送尾包...");
                 sendYmodemClosingPacket(2, packetNumber, invertedPacketNumber, data, blockSize, crc, 2);
@@ -680,12 +679,12 @@ namespace Ymodem
             string fileName = Path.GetFileName(path);
             string fileSize = fileStream.Length.ToString();
             int i;
-            for (i = 0; i < fileName.Length && fileName.ToCharArray()[i] != 0; i++)
-                data[i] = (byte)fileName.ToCharArray()[i];
+            for (i = 0; i < fileName.Length && fileName[i] != 0; i++)
+                data[i] = (byte)fileName[i];
             data[i] = 0x00;
             int j;
-            for (j = 0; j < fileSize.Length && fileSize.ToCharArray()[j] != 0; j++)
-                data[i + 1 + j] = (byte)fileSize.ToCharArray()[j];
+            for (j = 0; j < fileSize.Length && fileSize[j] != 0; j++)
+                data[i + 1 + j] = (byte)fileSize[j];
             data[i + 1 + j] = 0x00;
             for (int k = i + 1 + j + 1; k < dataSize; k++)
             {
